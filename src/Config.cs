@@ -20,11 +20,13 @@ namespace Save_Telvovia___Textadventure_v6
         /// </summary>
         public static void import()
         {
-            if (!File.Exists(global.savePath + "textadventure\\config.txt"))
+            // '/' works on Windows too; under Mono, File.Exists and Directory.CreateDirectory
+            // don't map '\\' even with MONO_IOMAP=all.
+            if (!File.Exists(global.savePath + "textadventure/config.txt"))
             {
                 // The folder has to exist before the default config or a save file can be written
                 // into it.
-                DirectoryInfo di = Directory.CreateDirectory(global.savePath + "textadventure\\");
+                DirectoryInfo di = Directory.CreateDirectory(global.savePath + "textadventure/");
                 StreamWriter save = File.AppendText(global.savePath + "textadventure\\config.txt");
                 save.WriteLine("writeSpeed: 50");
                 save.WriteLine("invStart: Du hast");
