@@ -20,6 +20,7 @@ namespace Save_Telvovia___Textadventure_v6
                 filePathName = "textadventure\\saveTelvovia.csv";
             }else if (filePathName == "manual"){
                 Console.WriteLine("preset.csv");
+                filePathName = "preset.csv";
             }
             Console.WriteLine("Do you have a gamefolder? y\\n");
             while (true)

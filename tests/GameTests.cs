@@ -103,6 +103,15 @@ namespace Save_Telvovia___Textadventure_v6.Tests
             Assert.Equal("3\nSchwert\nGoldmuenze\n", game.Saved("spiel.sav"));
         }
 
+        [Fact]
+        public void ManualPlaysPresetCsv()
+        {
+            using var game = new Game();
+            var screen = game.Begin(first: "manual\r", expect: "Instruction manual: write your own adventure");
+            Assert.Contains("preset.csv", game.Screen(0));
+            Assert.Contains("1: Text", screen);
+        }
+
         /// <summary>
         /// The built game in a temporary folder, run under Mono in a terminal from script.
         /// </summary>
