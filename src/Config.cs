@@ -37,7 +37,7 @@ namespace Save_Telvovia___Textadventure_v6
                 save.WriteLine("exitMsg: Möchtest du deinen Spielstand speichern?");
                 save.Close();
             }
-            StreamReader style = new StreamReader(global.savePath + "textadventure\\config.txt", Encoding.UTF7);
+            StreamReader style = new StreamReader(global.savePath + "textadventure\\config.txt", Encoding.UTF8);
 
             //read the file and save as string text
             string text = style.ReadToEnd();

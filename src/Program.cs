@@ -136,11 +136,11 @@ namespace Save_Telvovia___Textadventure_v6
                         // text below then come from that new row.
                         global.way = Convert.ToInt32(adventure[global.way, 11]) - 1;
                     }
-                }else if (adventure[global.way, 7] == "or")
+                }else if (adventure[global.way, 12] == "or")
                 {
                     items_in_inv = false;
                     string pattern = "\\s-\\s";
-                    String[] Parameter = Regex.Split(adventure[global.way, 11], pattern);
+                    String[] Parameter = Regex.Split(adventure[global.way, 10], pattern);
                     foreach (string t in Parameter)
                     {
                         Diagnostics.Debug.Print("At element " + t + " in inv");
@@ -160,10 +160,9 @@ namespace Save_Telvovia___Textadventure_v6
                     }
                 }
 
-                // Column 13 names an item gained on entering this way; "none", empty or null add
-                // nothing. Re-entering the way adds the item again, since the list keeps
-                // duplicates.
-                if (adventure[global.way, 13] != "none" && adventure[global.way, 13] != "" && adventure[global.way, 13] != null)
+                // Column 13 names an item gained on entering this way; "none", empty, null or an
+                // item already held add nothing.
+                if (adventure[global.way, 13] != "none" && adventure[global.way, 13] != "" && adventure[global.way, 13] != null && !inventory.Contains(adventure[global.way, 13]))
                 {
                     inventory.Add(adventure[global.way, 13]);
                     Diagnostics.Debug.Print("Item " + adventure[global.way, 13] + " was added to inv");

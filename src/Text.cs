@@ -41,9 +41,8 @@ namespace Save_Telvovia___Textadventure_v6
                     Console.Write(character);
                     Thread.Sleep(TimeSpan.FromMilliseconds(speed));
                 }
-                // After an escaped pair pret still holds a backslash, so three backslashes in a
-                // row are read as two escapes.
-                pret = character;
+                // After an escaped pair the next character starts afresh.
+                pret = pret == '\\' ? '0' : character;
             }
         }
     }

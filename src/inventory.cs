@@ -48,7 +48,7 @@ namespace Save_Telvovia___Textadventure_v6
             }
             else
             {
-                list_of_items += Config.invEmpt;
+                list_of_items = Config.invEmpt;
             }
             return list_of_items;
         }

@@ -112,6 +112,38 @@ namespace Save_Telvovia___Textadventure_v6.Tests
             Assert.Contains("1: Text", screen);
         }
 
+        [Fact]
+        public void OrConditionLeadsOnWithAnyOneItem()
+        {
+            using var game = new Game();
+            game.Begin();
+            game.Keys("x", "2");
+            game.Key("1", "Die Kraeuterfrau mustert dich misstrauisch");
+            game.Keys("1", "2", "4", "1", "2");
+            game.Key("1", "Sie reicht dir ein Amulett");
+        }
+
+        [Fact]
+        public void InventorySentenceHasNoDoublesAndEmptyIsInvEmptAlone()
+        {
+            using var game = new Game();
+            game.Begin();
+            game.Key("x", Market);
+            Assert.StartsWith("Du hast keine Sachen in deinem Rucksack! \n", game.Key("i", "Weiter"));
+            game.Keys("x", "1");
+            game.Keys("i", "x", "z");
+            Assert.StartsWith("Du hast Schwert! \n", game.Key("i", "Weiter"));
+        }
+
+        [Fact]
+        public void TwoBackslashesPrintOne()
+        {
+            using var game = new Game(csv: "Way Number;1;2;3;4;5;6;7;8;9;10;11;12;13;14;15\n"
+                + "1;Pfad: C:\\\\neu\\nEnde;;;;;1;1;1;1;none;none;none;none;none;none\n");
+            var screen = game.Begin(first: "own.csv\r", expect: "Ende");
+            Assert.Contains("Pfad: C:\\neu\nEnde", screen);
+        }
+
         /// <summary>
         /// The built game in a temporary folder, run under Mono in a terminal from script.
         /// </summary>
