@@ -164,7 +164,9 @@ namespace Save_Telvovia___Textadventure_v6.Tests
                     Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
                     System.IO.File.Copy(file, copy);
                 }
-                if (config != null) System.IO.File.WriteAllText(File("config.txt"), config);
+                // the build folder may hold a config.txt from a game started there
+                if (config == null) System.IO.File.Delete(File("config.txt"));
+                else System.IO.File.WriteAllText(File("config.txt"), config);
                 if (csv != null) System.IO.File.WriteAllText(Path.Combine(dir, "own.csv"), csv);
                 Restart();
             }
