@@ -12,7 +12,7 @@ namespace Save_Telvovia___Textadventure_v6.Tests
 {
     public class GameTests
     {
-        const string Words = "invStart: Du hast\ninvSep: und\ninvEmpt: Du hast keine Sachen in deinem Rucksack!\n"
+        const string Fast = "writeSpeed: 0\ninvStart: Du hast\ninvSep: und\ninvEmpt: Du hast keine Sachen in deinem Rucksack!\n"
             + "invOut: Weiter mit einer Taste\nsaveName: textadventure.sav\nexitMsg: Speichern?\n";
         const string Market = "Du stehst auf dem Marktplatz von Eichenau.";
 
@@ -20,9 +20,7 @@ namespace Save_Telvovia___Textadventure_v6.Tests
         public void NewGameOnStandardPathsWritesDefaultsAndStartsAtWay1()
         {
             using var game = new Game(config: null);
-            game.Key("\r", "Do you have a gamefolder?");
-            game.Key("n", "Press");
-            game.Key("\r", "Willkommen in Telvovia!", typed: false);
+            game.Begin(typed: false);
             // a key while the text is typed shows the rest at once, and does nothing else
             var typing = Stopwatch.StartNew();
             var screen = game.Key("x", "Druecke eine beliebige Taste, um zu beginnen.");
@@ -156,24 +154,24 @@ namespace Save_Telvovia___Textadventure_v6.Tests
             Process process = null!;
             int mark;
 
-            public Game(string? config = "writeSpeed: 0\n" + Words, string? csv = null)
+            public Game(string? config = Fast, string? csv = null)
             {
                 foreach (var file in Directory.GetFiles(Built, "*", SearchOption.AllDirectories))
                 {
                     var copy = Path.Combine(dir, Path.GetRelativePath(Built, file));
                     Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
-                    System.IO.File.Copy(file, copy);
+                    File.Copy(file, copy);
                 }
                 // the build folder may hold a config.txt from a game started there
-                if (config == null) System.IO.File.Delete(File("config.txt"));
-                else System.IO.File.WriteAllText(File("config.txt"), config);
-                if (csv != null) System.IO.File.WriteAllText(Path.Combine(dir, "own.csv"), csv);
+                if (config == null) File.Delete(SaveFile("config.txt"));
+                else File.WriteAllText(SaveFile("config.txt"), config);
+                if (csv != null) File.WriteAllText(Path.Combine(dir, "own.csv"), csv);
                 Restart();
             }
 
-            public string File(string name) => Path.Combine(dir, "textadventure", name);
+            string SaveFile(string name) => Path.Combine(dir, "textadventure", name);
 
-            public string Saved(string name = "textadventure.sav") => System.IO.File.ReadAllText(File(name)).Replace("\r", "");
+            public string Saved(string name = "textadventure.sav") => File.ReadAllText(SaveFile(name)).Replace("\r", "");
 
             public void Restart()
             {
@@ -209,11 +207,11 @@ namespace Save_Telvovia___Textadventure_v6.Tests
             }
 
             /// <summary>Enter the adventure's path, the gamefolder answer and the standard save path.</summary>
-            public string Begin(string first = "\r", string folder = "n", string expect = "Willkommen in Telvovia!")
+            public string Begin(string first = "\r", string folder = "n", string expect = "Willkommen in Telvovia!", bool typed = true)
             {
                 Key(first, "Do you have a gamefolder?");
                 Key(folder, "Press");
-                return Key("\r", expect);
+                return Key("\r", expect, typed);
             }
 
             /// <summary>Sends keys, then waits until the screen shows expect and the typing ends.</summary>
