@@ -41,6 +41,7 @@ namespace Save_Telvovia___Textadventure_v6
 
             //read the file and save as string text
             string text = style.ReadToEnd();
+            style.Close();
 
             //if string contains \n change to
             text = text.Replace('\n', '\r');

@@ -187,10 +187,10 @@ namespace Save_Telvovia___Textadventure_v6
                 char input = Console.ReadKey(true).KeyChar;
                 Console.Clear();
 
-                // The key code minus 48 ('0') maps keys 1 to 4 onto columns 6 to 9; a target equal
-                // to the current way is treated as no move, so the scene is redrawn without slow
-                // typing.
-                if ((input - 48 > 0 && input - 48 < 5) && !(Convert.ToInt32(adventure[global.way, input - 48 + 5]) - 1 == global.way))
+                // The key code minus 48 ('0') maps keys 1 to 4 onto columns 6 to 9; an empty target or
+                // one equal to the current way is treated as no move, so the scene is redrawn without
+                // slow typing.
+                if ((input - 48 > 0 && input - 48 < 5) && adventure[global.way, input - 48 + 5] != "" && adventure[global.way, input - 48 + 5] != null && !(Convert.ToInt32(adventure[global.way, input - 48 + 5]) - 1 == global.way))
                 {
                     Diagnostics.Debug.Print("input detected");
                     global.way = Convert.ToInt32(adventure[global.way, input - 48 + 5]) - 1;
@@ -253,8 +253,10 @@ namespace Save_Telvovia___Textadventure_v6
         {
             // Rows are placed by their own way number in column 0, not by file order; the header
             // row "Way Number" and numbers below 1 are skipped.
-            StreamReader loadtextadventure = new StreamReader(file, Encoding.UTF7);
+            // Latin-1 reads umlauts saved as ANSI, and a plus sign as it stands.
+            StreamReader loadtextadventure = new StreamReader(file, Encoding.GetEncoding("iso-8859-1"));
             string text = loadtextadventure.ReadToEnd();
+            loadtextadventure.Close();
 
             //if string contains \n change to
             text = text.Replace('\n', '\r');

@@ -39,6 +39,7 @@ namespace Save_Telvovia___Textadventure_v6.Tests
             game.Begin();
             game.Key("x", Market);
             game.Key("1", "In der Schmiede.");
+            game.Key("2", "In der Schmiede.");
             game.Key("1", Market);
             game.Key("2", "Im Wald.");
             game.Key("2", Market);
