@@ -11,18 +11,17 @@ namespace Save_Telvovia___Textadventure_v6
         /// </summary>
         public static void WriteSlow(string input, int speed)
         {
-            char pret = '0';
+            char previous = '0';
             foreach (var character in input)
             {
                 // Any key pressed during typing is consumed and sets the pause to 0 for the rest
                 // of the text.
-                bool uzilu = Console.KeyAvailable;
-                if (uzilu) { 
+                if (Console.KeyAvailable) {
                 Console.ReadKey(true);
                     speed = 0;
                 }
 
-                if (pret == '\\')
+                if (previous == '\\')
                 {
                     switch (character)
                     {
@@ -42,7 +41,7 @@ namespace Save_Telvovia___Textadventure_v6
                     Thread.Sleep(TimeSpan.FromMilliseconds(speed));
                 }
                 // After an escaped pair the next character starts afresh.
-                pret = pret == '\\' ? '0' : character;
+                previous = previous == '\\' ? '0' : character;
             }
         }
     }
