@@ -26,7 +26,7 @@ namespace Save_Telvovia___Textadventure_v6
             {
                 // The folder has to exist before the default config or a save file can be written
                 // into it.
-                DirectoryInfo di = Directory.CreateDirectory(global.savePath + "textadventure/");
+                Directory.CreateDirectory(global.savePath + "textadventure/");
                 StreamWriter save = File.AppendText(global.savePath + "textadventure\\config.txt");
                 save.WriteLine("writeSpeed: 50");
                 save.WriteLine("invStart: Du hast");

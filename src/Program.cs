@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Text.RegularExpressions;
 using Diagnostics = System.Diagnostics;
@@ -93,7 +92,7 @@ namespace Save_Telvovia___Textadventure_v6
             {
                 //Start of loading actual textadventure
                 int actualWriteSpeed;
-                if ((slow))
+                if (slow)
                 {
                     actualWriteSpeed = Config.writeSpeed;
                 }else
