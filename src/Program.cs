@@ -272,10 +272,10 @@ namespace Save_Telvovia___Textadventure_v6
 
             for (int line = 0; line < number_of_lines; line++)
             {
-                string[] maybe_number = lines[line].Split(new char[] { ';' });
+                string[] fields = lines[line].Split(new char[] { ';' });
                 for (int column = 0; column < number_of_columns; column++)
                 {
-                    original_data[line, column] = maybe_number[column];
+                    original_data[line, column] = fields[column];
                 }
             }
 
@@ -300,28 +300,28 @@ namespace Save_Telvovia___Textadventure_v6
         private static int CsvRows(string file)
         {
             //string to store the whole csv file
-            string lines = File.ReadAllText(file);
+            string text = File.ReadAllText(file);
 
             //if string contains \n change to
-            lines = lines.Replace('\n', '\r');
+            text = text.Replace('\n', '\r');
 
             //split the string by \r into a list of lines
-            string[] lines2 = lines.Split(new char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
-            return lines2.Length;
+            string[] lines = text.Split(new char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            return lines.Length;
 
         }
         private static int CsvCols(string file)
         {
 
-            string lines = File.ReadAllText(file);
+            string text = File.ReadAllText(file);
 
             //if string contains \n change to
-            lines = lines.Replace('\n', '\r');
+            text = text.Replace('\n', '\r');
 
             //split the string by \r into a list of lines
-            string[] lines2 = lines.Split(new char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = text.Split(new char[] { '\r' }, StringSplitOptions.RemoveEmptyEntries);
 
-            return lines2[0].Split(new char[] { ';' }).Length;
+            return lines[0].Split(new char[] { ';' }).Length;
 
 
         }
