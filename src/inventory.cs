@@ -12,8 +12,7 @@ namespace Save_Telvovia___Textadventure_v6
         public static string List()
         {
             string items_in_inv = null;
-            var items2 = items.GetRange(0, items.Count);
-            foreach(var item in items2)
+            foreach(var item in items.GetRange(0, items.Count))
             {
                 items_in_inv = items_in_inv + item + " ";
             }
@@ -32,9 +31,7 @@ namespace Save_Telvovia___Textadventure_v6
             if (items.Count > 1)
             {
                 //See all items exept the last two in count
-                //actualise items2 variable
-                var items2 = items.GetRange(0, items.Count - 2);
-                foreach (var item in items2)
+                foreach (var item in items.GetRange(0, items.Count - 2))
                 {
                     list_of_items = list_of_items + item + ", ";
                 }
